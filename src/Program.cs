@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace DivsCalculator
 {
@@ -17,7 +18,7 @@ namespace DivsCalculator
 
                 Console.WriteLine("\nEnter bet as 'starter,amount' (r=random $10, R=random $100, c=clear, x=exit)");
                 string betLine = Console.ReadLine();
-                if (betLine == "x") break;
+                if (betLine == null || betLine == "x") break;
                 if (betLine == "c") { Race.Clear(); continue; }
                 // Random.Next excludes the upper bound, so the starter is 1..8 and the amount 1..9
                 // here and 1..99 below.
@@ -51,7 +52,8 @@ namespace DivsCalculator
 
         /// <summary>
         /// The input must be exactly two comma-separated parts: "all" or a starter number, then a
-        /// whole-dollar amount. Negative amounts down to -1000 pass, so a bet can be reduced.
+        /// whole-dollar amount. Negative amounts down to -1000 pass, so a bet can be reduced, but no
+        /// starter's investment may go below zero.
         /// </summary>
         static bool Validate(string betline, out bool field, out int starter, out int investment)
         {
@@ -74,6 +76,8 @@ namespace DivsCalculator
                     message = "The bet amount must be an integer between 1 and 1000.";
                 else if(investment < -1000 || investment > 1000)
                     message = "The bet amount must be an integer between -1000 and 1000.";
+                else if ((field ? Race.Starters : Race.Starters.GetRange(starter - 1, 1)).Min(s => s.Investment) + investment < 0)
+                    message = "The bet amount can't take a starter's investment below zero.";
             }
 
             if (message.Length == 0)

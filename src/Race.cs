@@ -65,7 +65,9 @@ namespace DivsCalculator
 
         public static void Clear()
         {
-            // A new connection is taken from the factory and replaces the one opened at startup.
+            // A new connection is taken from the factory and replaces the one opened at startup,
+            // which is released first.
+            conn.Dispose();
             conn = connectionFactory.Get();
 
             if ((conn.Run(Query.TableList(Starter.Db)).Contains("dividends")))

@@ -1,5 +1,6 @@
 // Stand-in for the RethinkDb driver and a RethinkDB server: connections run queries in-process on
 // files under rethinkdb_data/<cluster>/ in the working directory, with no network.
+using System;
 using System.IO;
 
 namespace RethinkDb.Configuration
@@ -23,7 +24,7 @@ namespace RethinkDb
         IConnection Get();
     }
 
-    public interface IConnection
+    public interface IConnection : IDisposable
     {
         TResult Run<TResult>(IQuery<TResult> query);
     }
@@ -59,6 +60,13 @@ namespace RethinkDb
         public TResult Run<TResult>(IQuery<TResult> query)
         {
             return query.Run(clusterFolder);
+        }
+
+        /// <summary>
+        /// Each query opens and closes its own files, so a connection holds nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 }

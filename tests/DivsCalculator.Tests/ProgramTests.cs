@@ -73,9 +73,11 @@ namespace DivsCalculator.Tests
         [Fact]
         public void NegativeAmountReducesABet()
         {
-            string output = Last(Run("1,50", "1,-20"));
-            Assert.Contains("1 - Frodo : Div $1.00 Inv $30.00", output);
-            Assert.Contains("Total investment : $30.00", output);
+            string output = Run("1,50", "1,-20", "2,-10", "all,-40");
+            Assert.Contains("The bet amount can't take a starter's investment below zero.", output);
+            Assert.Contains("1 - Frodo : Div $1.00 Inv $30.00", Last(output));
+            Assert.Contains("2 - Sam : Div $0.00 Inv $0.00", Last(output));
+            Assert.Contains("Total investment : $30.00", Last(output));
         }
 
         [Fact]
