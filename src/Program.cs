@@ -76,7 +76,7 @@ namespace DivsCalculator
                     message = "The bet amount must be an integer between 1 and 1000.";
                 else if(investment < -1000 || investment > 1000)
                     message = "The bet amount must be an integer between -1000 and 1000.";
-                else if ((field ? Race.Starters : Race.Starters.GetRange(starter - 1, 1)).Min(s => s.Investment) + investment < 0)
+                else if ((field ? Race.Starters.Min(s => s.Investment) : Race.Starters[starter - 1].Investment) + investment < 0)
                     message = "The bet amount can't take a starter's investment below zero.";
             }
 
