@@ -58,7 +58,7 @@ namespace DivsCalculator
         static bool Validate(string betline, out bool field, out int starter, out int investment)
         {
             string message = "";
-            string[] parts = betline.Split(Char.Parse(","));
+            string[] parts = betline.Split(',');
             starter = 0;
             investment = 0;
             field = false;
