@@ -49,7 +49,7 @@ namespace DivsCalculator
                  if (Starters[i].Investment>0) {
                      // This computes pool over investment, truncated to cents and then to ten
                      // cents. Example: a pool of 100 and an investment of 30 give 3.33, then 3.30.
-                     Starters[i].Dividend = Math.Truncate((decimal)((TotalInvestment*100) / Starters[i].Investment))/100;
+                     Starters[i].Dividend = Math.Truncate((TotalInvestment*100) / Starters[i].Investment)/100;
                      Starters[i].Dividend = Math.Truncate(Starters[i].Dividend*10) / 10;
                  }
                  Console.WriteLine("{0} - {2} : Div {1} Inv {3}", 
